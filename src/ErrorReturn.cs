@@ -1,0 +1,11 @@
+using ZalnoMex.Blazor.MVVM.Domain;
+
+namespace ZalnoMex.Blazor.MVVM;
+
+/// <summary>
+/// A mutable error carrier. ErrorMessage may stay null.
+/// </summary>
+internal class ErrorReturn : IErrorReturn
+{
+    public string ErrorMessage { get; set; }
+}

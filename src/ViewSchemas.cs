@@ -1,0 +1,63 @@
+using Microsoft.AspNetCore.Components;
+using System.Reflection;
+
+namespace ZalnoMex.Blazor.MVVM;
+
+/// <summary>
+/// Caches, per view type, property names already confirmed to carry ParameterAttribute.
+/// </summary>
+internal static class ViewSchemas
+{
+	/// <summary>
+	/// A plain Dictionary with no locking, so concurrent first-time checks of a view type are not
+	/// synchronized.
+	/// </summary>
+	private static readonly Dictionary<Type, List<string>> _registeredViewProperties = new();
+
+	public static ViewParameterRegistrationResult HasParameterAttribute(Type viewType, string propertyName, object propertyValue)
+	{
+		if (_registeredViewProperties.TryGetValue(viewType, out var properties))
+		{
+			// A cached name returns Ok without repeating the type test, so later values of a
+			// different type are not checked.
+			if (properties.Contains(propertyName))
+				return ViewParameterRegistrationResult.Ok;
+
+		}
+
+		// Only public instance properties count; case must match exactly.
+		var property = viewType.GetProperty(propertyName, BindingFlags.Public | BindingFlags.Instance);
+
+		if (property == null)
+			return ViewParameterRegistrationResult.PropertyNotFound;
+
+		var attribute = Attribute.GetCustomAttribute(property, typeof(ParameterAttribute));
+
+		if (attribute == null)
+			return ViewParameterRegistrationResult.PropertyHasNoAttribute;
+
+		// Uses the runtime type of the value, so a null value throws here rather than returning
+		// TypeNotMatch.
+		if (!property.PropertyType.IsAssignableFrom(propertyValue.GetType()))
+			return ViewParameterRegistrationResult.TypeNotMatch;
+
+		if (!_registeredViewProperties.TryGetValue(viewType, out properties))
+		{
+			properties = new List<string>();
+			_registeredViewProperties[viewType] = properties;
+		}
+
+		// Recorded only after every check passes, so failed names are checked again each time.
+		properties.Add(propertyName);
+
+		return ViewParameterRegistrationResult.Ok;
+	}
+
+	public enum ViewParameterRegistrationResult
+	{
+		Ok,
+		PropertyNotFound,
+		PropertyHasNoAttribute,
+		TypeNotMatch
+	}
+}
