@@ -1,5 +1,3 @@
-using ZalnoMex.Blazor.MVVM.Domain;
-
 namespace ZalnoMex.Blazor.MVVM;
 
 /// <summary>

@@ -3,7 +3,7 @@ namespace ZalnoMex.Blazor.MVVM;
 /// <summary>
 /// Représente un lien <see cref="INavigationService"/> pour les components Blazor.
 /// </summary>
-public interface ICancellableNavLink
+public interface ICancellableNavLink : IDisposable
 {
     /// <summary>
     /// Force le refresh du <see cref="ICancellableNavLink"/>.

@@ -82,8 +82,13 @@ public class ListProxy<T> : IList<T>, IReadOnlyList<T>, INotifyCollectionChanged
     public T this[int index]
     {
         get => _list[index];
-        // The indexer setter skips the null check and raises no CollectionChanged event.
-        set => _list[index] = value;
+        // The indexer setter skips the null check and raises Replace with the old and new item.
+        set
+        {
+            T oldItem = _list[index];
+            _list[index] = value;
+            CollectionChanged?.Invoke(this, new(NotifyCollectionChangedAction.Replace, value, oldItem, index));
+        }
     }
     #nullable restore
 

@@ -20,3 +20,13 @@ public enum MediaQueriesPointer
 	Fine,
 	Coarse
 }
+
+/// <summary>
+/// What the browser reports of the device: its type, hover and pointer capabilities.
+/// </summary>
+public sealed class MediaQueries
+{
+	public DeviceType DeviceType { get; init; }
+	public MediaQueriesHover Hover { get; init; }
+	public MediaQueriesPointer Pointer { get; init; }
+}

@@ -150,7 +150,7 @@ internal class ModelBindingInfo : IEnumerable<KeyValuePair<string,ModelBindingPr
             reassignLambdaAction = reassignLambdaExpression.Compile();
         }
         
-        var lambdaExpression = new ModelBindingExpression(isSingleValueProperty ? ModelBindingExpressionType.SingleValue: ModelBindingExpressionType.Collection,
+        var lambdaExpression = new ModelBindingExpression(isSingleValueProperty ? ModelBindingExpressionType.Property: ModelBindingExpressionType.Collection,
             propertyName, getLambdaFunc, reassignLambdaAction);
         ModelBindingStore.StorePropertyExpression(propertyInfo,lambdaExpression);
         

@@ -129,7 +129,7 @@ namespace ZalnoMex.Blazor.MVVM
         internal sealed override void InternalModifyCollection(string propertyName, NotifyCollectionChangedEventArgs args)
         {
             // In OnSave mode, changes are only recorded per index and are raised at save. In
-            // Immediate mode they are raised at once with SaveMode false, but not while loading.
+            // OnChange mode they are raised at once with SaveMode false, but not while loading.
             if (ModelPersistMode == ModelPersistMode.OnSave)
             {
                 if (args.Action == NotifyCollectionChangedAction.Add)
@@ -143,7 +143,7 @@ namespace ZalnoMex.Blazor.MVVM
                 else if (args.Action == NotifyCollectionChangedAction.Move)
                     MoveInCollection(propertyName, args.NewStartingIndex, args.OldStartingIndex, args.NewItems!.Count);
             }
-            else if (ModelPersistMode == ModelPersistMode.Immediate && !IsLoading)
+            else if (ModelPersistMode == ModelPersistMode.OnChange && !IsLoading)
                 OnCollectionChanged(new ViewModelCollectionChangedEventArgs(propertyName, false));
         }
 
@@ -300,7 +300,7 @@ namespace ZalnoMex.Blazor.MVVM
             {
                 // Plain properties are tracked by a changed flag, and collections by a per-index
                 // action map.
-                if (modelExpression.Type is ModelBindingExpressionType.NoCollection && !PropertyPendingChanges.ContainsKey(modelBinding.RightMemberName))
+                if (modelExpression.Type is ModelBindingExpressionType.Property && !PropertyPendingChanges.ContainsKey(modelBinding.RightMemberName))
                 {
                     PropertyPendingChanges[modelBinding.RightMemberName] = false;
                 }

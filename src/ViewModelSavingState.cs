@@ -66,8 +66,9 @@ namespace ZalnoMex.Blazor.MVVM
         internal void SaveStart<TModel>(WithBindingViewModelBase<TModel> viewModel, bool rollbackOnSaveError)
     where TModel : class
         {
-            // Mise à jour du flag CanSave du ViewModel
-            viewModel.InternalCanSave = viewModel.CanSave();
+            // Mise à jour du flag CanSave du ViewModel : un view model qui rejoint une sauvegarde
+            // ouverte au-dessus de lui y prend part, celui qui l'ouvre est jugé par CanSave().
+            viewModel.InternalCanSave = IsSaving ? viewModel.Level > _initiatorViewModelLevel : viewModel.CanSave();
 
             if (!IsSaving)
             {

@@ -303,6 +303,12 @@ public abstract class WithBindingViewModelBase<TModel> : IViewModel<TModel>, IDi
     /// Libération des ressources managées.
     /// </summary>
     protected virtual void DisposeManagedResources() { }
+
+    /// <summary>
+    /// Appelée avant de quitter la page de la vue par <see cref="INavigationService.NavigateTo"/> ;
+    /// <see langword="false"/> annule la navigation.
+    /// </summary>
+    public virtual Task<bool> OnLocationChangingAsync(LocationChangingEventArgs args) => Task.FromResult(true);
     #endregion
 
     #region BindViewModel
@@ -531,8 +537,9 @@ public abstract class WithBindingViewModelBase<TModel> : IViewModel<TModel>, IDi
         var valid = await ValidateAsync();
         if (!valid)
         {
-            // When validation fails, SaveEnd is raised but SavingState.SaveEnd is never called.
-            // Nothing has been saved and no rollback runs in this case.
+            // When validation fails, the save is closed and SaveEnd is raised. Nothing has been
+            // saved and no rollback runs in this case.
+            SavingState.SaveEnd(this);
             OnSaveEnd();
             return false;
         }
