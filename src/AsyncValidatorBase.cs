@@ -292,8 +292,10 @@ public abstract class AsyncValidatorBase : ComponentBase
     {
         lock (_validatingFields)
         {
-            // The last field leaving the set ends the series and completes Validating.
-            _validatingFields.Remove(fieldValidationInfo);
+            // The last field leaving the set ends the series and completes Validating. A check
+            // replaced by a newer one of the same field leaves the newer entry in the set.
+            if (_validatingFields.TryGetValue(fieldValidationInfo, out var current) && ReferenceEquals(current, fieldValidationInfo))
+                _validatingFields.Remove(fieldValidationInfo);
 
             // La session est à 0 ?
             if (!_validatingFields.Any()) StopValidation();

@@ -37,7 +37,7 @@ public class MediaQueriesService : IMediaQueriesService
             jsRuntime.InvokeVoid("zalnoMexMediaQueries.listen", _queries, _reference);
         }
 
-        return ToMediaQueries(jsRuntime.Invoke<bool[]>("zalnoMexMediaQueries.matches", _queries));
+        return ToMediaQueries(jsRuntime.Invoke<bool[]>("zalnoMexMediaQueries.matches", (object)_queries));
     }
 
     /// <summary>

@@ -144,7 +144,7 @@ internal class ModelBindingInfo : IEnumerable<KeyValuePair<string,ModelBindingPr
             var convertNewValueExpression =
                 Expression.Convert(parameterExpressionPropertyValue, propertyInfo.PropertyType);
         
-            var accessorPropertyExpression = Expression.Property(unaryExpression, propertyInfo.SetMethod);
+            var accessorPropertyExpression = Expression.Property(unaryExpression, propertyInfo);
             var blockExpression = Expression.Assign(accessorPropertyExpression, convertNewValueExpression);
             var reassignLambdaExpression = Expression.Lambda<Action<object, object>>(blockExpression, parameterExpression, parameterExpressionPropertyValue);
             reassignLambdaAction = reassignLambdaExpression.Compile();

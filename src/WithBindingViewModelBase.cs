@@ -469,7 +469,12 @@ public abstract class WithBindingViewModelBase<TModel> : IViewModel<TModel>, IDi
 
             FirstRenderedAsync = true;
             if (CreateModelOn == CreateModelOn.AfterFirstRender)
+            {
                 await SetupCreateAsync();
+                // No render follows OnAfterRenderAsync, so the view is asked for one to show the
+                // model and the end of the loading.
+                Refresh();
+            }
         }
     }
     #endregion

@@ -1,0 +1,101 @@
+using Bunit;
+using Microsoft.AspNetCore.Components.Forms;
+using Xunit;
+using ZalnoMex.Blazor.MVVM.Tests.Views;
+
+namespace ZalnoMex.Blazor.MVVM.Tests;
+
+/// <summary>Jobs 11 to 13: edit forms, asynchronous validation, EditContext validation.</summary>
+public class FormTests : TestBase
+{
+    [Fact]
+    public async Task AnEditFormGivesItsContextAndAnInvalidFieldBlocksTheSave()
+    {
+        var cut = Render<PersonFormView>();
+        var vm = cut.Instance.ViewModel;
+        Assert.Same(vm, vm.EditContext.Model);
+
+        cut.Find("#name").Change("");
+        Assert.False(await cut.InvokeAsync(() => vm.SaveAsync()));
+        Assert.Contains("The Name field is required.", cut.Markup);
+        Assert.Empty(vm.Saved);
+
+        // A failed validation closes the save, so the next one stores the name.
+        cut.Find("#name").Change("Linus");
+        Assert.True(await cut.InvokeAsync(() => vm.SaveAsync()));
+        Assert.Equal("Linus", vm.Model.Name);
+        Assert.Equal(new[] { "Linus" }, vm.Saved);
+    }
+
+    [Fact]
+    public void AnEditFormOutsideAViewModelIsRefused()
+    {
+        var exception = Assert.Throws<InvalidOperationException>(() => Render<ViewModelEditForm>());
+        Assert.Contains("ParentViewModel", exception.Message);
+    }
+
+    [Fact]
+    public async Task AnAsyncValidatorChecksAChangedField()
+    {
+        var cut = Render<PersonFormView>();
+        var validator = NameValidator.Last;
+        var events = new List<string>();
+        validator.FieldValidationStart += f => events.Add("field start " + f.FieldName);
+        validator.FieldValidationEnd += f => events.Add("field end " + f.FieldName);
+        validator.Gate = new TaskCompletionSource();
+
+        cut.Find("#name").Change("Tak");
+        var first = validator.Tokens[^1];
+        cut.Find("#name").Change("Taken");
+        Assert.True(first.IsCancellationRequested);
+        Assert.False(validator.Validating.IsCompleted);
+
+        await cut.InvokeAsync(validator.Gate.SetResult);
+        await validator.Validating;
+        cut.WaitForAssertion(() => Assert.Equal(new[] { "field start Name", "field start Name", "field end Name", "field end Name" }, events));
+        Assert.Contains("Name taken", cut.Markup);
+    }
+
+    [Fact]
+    public async Task AValidationRequestChecksEveryFieldAndCanBeCancelled()
+    {
+        var cut = Render<PersonFormView>();
+        var validator = NameValidator.Last;
+        var events = new List<string>();
+        validator.ValidationStart += () => events.Add("start");
+        validator.ValidationEnd += () => events.Add("end");
+        validator.Gate = new TaskCompletionSource();
+
+        await cut.InvokeAsync(() => cut.Instance.ViewModel.EditContext.Validate());
+        var validating = validator.Validating;
+        validator.Cancel();
+
+        Assert.True(validating.IsCanceled);
+        Assert.All(validator.Tokens, token => Assert.True(token.IsCancellationRequested));
+        await cut.InvokeAsync(validator.Gate.SetResult);
+        cut.WaitForAssertion(() => Assert.Equal(new[] { "start", "end" }, events));
+    }
+
+    [Fact]
+    public void AnAsyncValidatorOutsideAFormIsRefused()
+    {
+        var exception = Assert.Throws<InvalidOperationException>(() => Render<NameValidator>());
+        Assert.Contains(nameof(EditContext), exception.Message);
+        Assert.Contains(nameof(EditForm), exception.Message);
+        Assert.Contains(nameof(ViewModelEditForm), exception.Message);
+    }
+
+    [Fact]
+    public async Task ValidateAnswersAsTheEditContext()
+    {
+        var vm = new PersonViewModel();
+        var context = new EditContext(vm);
+        context.EnableDataAnnotationsValidation(Services);
+
+        Assert.False(context.Validate(nameof(vm.Name)));
+        Assert.False(await context.ValidateAsync());
+        vm.Name = "Ada";
+        Assert.True(context.Validate(nameof(vm.Name)));
+        Assert.True(await context.ValidateAsync());
+    }
+}
