@@ -52,7 +52,7 @@ public class FormTests : TestBase
 
         await cut.InvokeAsync(validator.Gate.SetResult);
         await validator.Validating;
-        cut.WaitForAssertion(() => Assert.Equal(new[] { "field start Name", "field start Name", "field end Name", "field end Name" }, events));
+        await cut.WaitForAssertionAsync(() => Assert.Equal(new[] { "field start Name", "field start Name", "field end Name", "field end Name" }, events));
         Assert.Contains("Name taken", cut.Markup);
     }
 
@@ -73,7 +73,7 @@ public class FormTests : TestBase
         Assert.True(validating.IsCanceled);
         Assert.All(validator.Tokens, token => Assert.True(token.IsCancellationRequested));
         await cut.InvokeAsync(validator.Gate.SetResult);
-        cut.WaitForAssertion(() => Assert.Equal(new[] { "start", "end" }, events));
+        await cut.WaitForAssertionAsync(() => Assert.Equal(new[] { "start", "end" }, events));
     }
 
     [Fact]

@@ -1,5 +1,9 @@
 using Bunit;
 using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+// The library's caches are static and unlocked, as a single-threaded browser app needs.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace ZalnoMex.Blazor.MVVM.Tests;
 

@@ -12,7 +12,7 @@ public class ViewTests : TestBase
     [InlineData(CreateModelOn.Initialized)]
     [InlineData(CreateModelOn.ParametersSet)]
     [InlineData(CreateModelOn.AfterFirstRender)]
-    public void AViewCreatesItsModelAtTheChosenPointAndShowsIt(CreateModelOn createOn)
+    public async Task AViewCreatesItsModelAtTheChosenPointAndShowsIt(CreateModelOn createOn)
     {
         var created = new List<IViewModel<object>>();
         Configure = vm =>
@@ -24,7 +24,7 @@ public class ViewTests : TestBase
 
         var cut = Render<PersonView>();
 
-        cut.WaitForAssertion(() => Assert.Equal("Grace Desktop", cut.Find("p").TextContent));
+        await cut.WaitForAssertionAsync(() => Assert.Equal("Grace Desktop", cut.Find("p").TextContent));
         Assert.Same(cut.Instance.ViewModel, Assert.Single(created));
     }
 
