@@ -65,7 +65,7 @@ public class CancellableNavLink : ComponentBase, ICancellableNavLink, IDisposabl
     protected override void OnParametersSet()
     {
         // Récupération du lien
-        if (AdditionalAttibutes.TryGetValue("href", out var h) && h is string s) _href = s;
+        if (AdditionalAttibutes != null && AdditionalAttibutes.TryGetValue("href", out var h) && h is string s) _href = s;
 
         // The absolute form is used because the page comparison below compares against
         // NavigationService.Uri.
@@ -113,14 +113,14 @@ public class CancellableNavLink : ComponentBase, ICancellableNavLink, IDisposabl
     private bool IsCurrentPage => NavigationService.Uri == AbsoluteUri;
 
     /// <summary>
-    /// A prefix match makes a parent path active for all its subpaths; with no href, AbsoluteUri is
-    /// null here.
+    /// A prefix match makes a parent path active for all its subpaths; a link with no href is never
+    /// active.
     /// </summary>
-    private bool IsActivePage => Match == NavLinkMatch.All ? IsCurrentPage : NavigationService.Uri.StartsWith(AbsoluteUri!);
+    private bool IsActivePage => Match == NavLinkMatch.All ? IsCurrentPage : AbsoluteUri != null && NavigationService.Uri.StartsWith(AbsoluteUri);
 
     private IReadOnlyDictionary<string, object?> InternalAdditionalAttributes => AdditionalAttibutes
         // On élimine "class"
-        .Where(AttributesPredicate)
+        ?.Where(AttributesPredicate)
         .ToDictionary(k => k.Key, v => v.Value);
 
     private async Task OnClick(MouseEventArgs args)

@@ -82,9 +82,11 @@ public class ListProxy<T> : IList<T>, IReadOnlyList<T>, INotifyCollectionChanged
     public T this[int index]
     {
         get => _list[index];
-        // The indexer setter skips the null check and raises Replace with the old and new item.
+        // The indexer setter refuses a null, then raises Replace with the old and new item.
         set
         {
+            if (IsNull(value)) throw new InvalidOperationException("Vous ne pouvez pas ajouter de valeur null dans un objet de type '" + GetType().FullName + "'.");
+
             T oldItem = _list[index];
             _list[index] = value;
             CollectionChanged?.Invoke(this, new(NotifyCollectionChangedAction.Replace, value, oldItem, index));

@@ -14,9 +14,10 @@ internal static class PendingChangesExtensions
             pendingChanges[propertyName] = false;
     }
 
-    public static void ClearCollectionsPendingChanges(this Dictionary<string, Dictionary<int, NotifyCollectionChangedAction>> pendingChanges)
+    public static void ClearCollectionsPendingChanges(this Dictionary<string, Dictionary<int, NotifyCollectionChangedAction>> pendingChanges, NotifyCollectionChangedAction unsetAction)
     {
         foreach (var collectionChanges in pendingChanges.Values)
-            collectionChanges.Clear();
+            foreach (var index in collectionChanges.Keys.ToArray())
+                collectionChanges[index] = unsetAction;
     }
 }

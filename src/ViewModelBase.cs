@@ -237,7 +237,7 @@ namespace ZalnoMex.Blazor.MVVM
                         OnCollectionChanged(new ViewModelCollectionChangedEventArgs(item.Key, true));
                 }
 
-                _collectionPendingChanges.ClearCollectionsPendingChanges();
+                _collectionPendingChanges.ClearCollectionsPendingChanges(UnsetNotifyCollectionChangedAction());
             }
         }
 

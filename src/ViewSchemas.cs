@@ -16,14 +16,8 @@ internal static class ViewSchemas
 
 	public static ViewParameterRegistrationResult HasParameterAttribute(Type viewType, string propertyName, object propertyValue)
 	{
-		if (_registeredViewProperties.TryGetValue(viewType, out var properties))
-		{
-			// A cached name returns Ok without repeating the type test, so later values of a
-			// different type are not checked.
-			if (properties.Contains(propertyName))
-				return ViewParameterRegistrationResult.Ok;
-
-		}
+		// A cached name skips only the attribute lookup; the type test runs for each value.
+		var confirmed = _registeredViewProperties.TryGetValue(viewType, out var properties) && properties.Contains(propertyName);
 
 		// Only public instance properties count; case must match exactly.
 		var property = viewType.GetProperty(propertyName, BindingFlags.Public | BindingFlags.Instance);
@@ -31,15 +25,16 @@ internal static class ViewSchemas
 		if (property == null)
 			return ViewParameterRegistrationResult.PropertyNotFound;
 
-		var attribute = Attribute.GetCustomAttribute(property, typeof(ParameterAttribute));
-
-		if (attribute == null)
+		if (!confirmed && Attribute.GetCustomAttribute(property, typeof(ParameterAttribute)) == null)
 			return ViewParameterRegistrationResult.PropertyHasNoAttribute;
 
 		// Uses the runtime type of the value, so a null value throws here rather than returning
 		// TypeNotMatch.
 		if (!property.PropertyType.IsAssignableFrom(propertyValue.GetType()))
 			return ViewParameterRegistrationResult.TypeNotMatch;
+
+		if (confirmed)
+			return ViewParameterRegistrationResult.Ok;
 
 		if (!_registeredViewProperties.TryGetValue(viewType, out properties))
 		{

@@ -24,6 +24,24 @@ public class BindingTests : TestBase
     }
 
     [Fact]
+    public async Task ACollectionClearedAfterASaveIsWrittenAtTheNextSave()
+    {
+        var person = new Person();
+        person.Tags.AddRange(new[] { "sand", "spice" });
+        var vm = await Start(new PersonViewModel { Create = () => Task.FromResult<object>(person) });
+
+        vm.Tags.Add("worms");
+        vm.Tags[0] = "desert";
+        vm.Tags.Remove("spice");
+        Assert.True(await vm.SaveAsync());
+        Assert.Equal(new[] { "desert", "worms" }, person.Tags);
+
+        vm.Tags.Clear();
+        Assert.True(await vm.SaveAsync());
+        Assert.Empty(person.Tags);
+    }
+
+    [Fact]
     public async Task BoundModelPropertiesAreWrittenOnChange()
     {
         var vm = await Start(new PersonViewModel { PersistMode = ModelPersistMode.OnChange });

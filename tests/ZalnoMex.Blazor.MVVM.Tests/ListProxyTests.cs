@@ -32,5 +32,9 @@ public class ListProxyTests
         Assert.Throws<InvalidOperationException>(() => list.AddRange(new[] { "a", null }));
         Assert.Throws<InvalidOperationException>(() => list.Insert(0, null));
         Assert.Empty(list);
+        list.Add("birch");
+        Assert.Throws<InvalidOperationException>(() => list[0] = null);
+        Assert.Equal(new[] { "birch" }, list);
+        Assert.Equal("Add birch 0 -1", events.Last());
     }
 }

@@ -79,6 +79,19 @@ public class ServiceTests : TestBase
     }
 
     [Fact]
+    public void CancellableNavLink_WithoutHrefRendersAndGoesNowhere()
+    {
+        var classOnly = Render<CancellableNavLink>(p => p.Add(l => l.ActiveClass, "active").AddUnmatched("class", "nav").AddChildContent("Text"));
+        var bare = Render<CancellableNavLink>(p => p.AddChildContent("Bare"));
+        Assert.Equal(" nav", classOnly.Find("div").GetAttribute("class"));
+        Assert.Equal("Bare", bare.Find("div").TextContent);
+
+        classOnly.Find("div").MouseUp();
+        bare.Find("div").MouseUp();
+        Assert.Equal("http://localhost/", Navigation.Uri);
+    }
+
+    [Fact]
     public void AViewFollowsTheMediaQueriesOfTheBrowser()
     {
         // Mobile width, hover and a coarse pointer.

@@ -120,6 +120,8 @@ public class ViewTests : TestBase
         Assert.Throws<InvalidOperationException>(() => parameters["Unknown"] = 1);
         Assert.Throws<InvalidOperationException>(() => parameters.Add("Key", "seven"));
         parameters.Add("Key", 7);
+        // A name accepted once still has each value's type checked.
+        Assert.Throws<InvalidOperationException>(() => new ViewParameters(typeof(PersonView))["Key"] = "eight");
         parameters["ChildContent"] = (RenderFragment)(builder => builder.AddContent(0, "inner"));
 
         var cut = Render(ViewHelper.RenderView(typeof(PersonView), parameters));
