@@ -12,7 +12,7 @@ namespace ZalnoMex.Blazor.MVVM;
 /// <summary>
 /// Composant permettant la validation asynchrone des entrées.
 /// </summary>
-public abstract class AsyncValidatorBase : ComponentBase
+public abstract class AsyncValidatorBase : ComponentBase, IDisposable
 {
     /// <summary>
     /// Liste interne des champs en cours de validation.
@@ -182,8 +182,17 @@ public abstract class AsyncValidatorBase : ComponentBase
     }
 
     /// <summary>
+    /// Désabonne le validateur du <see cref="EditContext"/> quand le composant est retiré.
+    /// </summary>
+    public void Dispose()
+    {
+        EditContext.OnFieldChanged -= EditContext_OnFieldChanged;
+        EditContext.OnValidationRequested -= EditContext_OnValidationRequested;
+    }
+
+    /// <summary>
     /// async void because it is an event handler; an exception thrown in OnFieldChanged is not
-    /// caught here.
+    /// caught here, except the cancellation of its own check.
     /// </summary>
     private async void EditContext_OnFieldChanged(object? sender, FieldChangedEventArgs e)
     {
@@ -227,13 +236,20 @@ public abstract class AsyncValidatorBase : ComponentBase
     {
         var fieldValidationInfo = StartNewFieldValidation(fieldIdentifier);
         // The token is cancelled if the same field changes again before this check ends, or on
-        // Cancel.
-        bool hasChanges = await OnFieldChanged(fieldValidationInfo.FieldIdentifier, fieldValidationInfo.Token);
-
-        // On termine la validation du champ
-        StopFieldValidation(fieldValidationInfo);
-
-        return hasChanges;
+        // Cancel; a check that honours it reports no change.
+        try
+        {
+            return await OnFieldChanged(fieldValidationInfo.FieldIdentifier, fieldValidationInfo.Token);
+        }
+        catch (OperationCanceledException) when (fieldValidationInfo.Token.IsCancellationRequested)
+        {
+            return false;
+        }
+        finally
+        {
+            // On termine la validation du champ, même en cas d'erreur
+            StopFieldValidation(fieldValidationInfo);
+        }
     }
 
     private void StartValidation()
@@ -252,8 +268,9 @@ public abstract class AsyncValidatorBase : ComponentBase
 
     private void StopValidation()
     {
-        // A cancelled series is left as is, because setting a result on it would throw.
-        if (_validationTaskCompletionSource != null && !_validationTaskCompletionSource.Task.IsCanceled) _validationTaskCompletionSource.SetResult();
+        // A cancelled or already completed series is left as is, because setting a result on it
+        // would throw.
+        if (_validationTaskCompletionSource != null && !_validationTaskCompletionSource.Task.IsCompleted) _validationTaskCompletionSource.SetResult();
     }
 
     /// <summary>

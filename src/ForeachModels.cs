@@ -9,7 +9,7 @@ namespace ZalnoMex.Blazor.MVVM;
 /// </summary>
 public class ForeachModels<TModel> : ComponentBase where TModel : class
 {
-	[CascadingParameter]
+	[CascadingParameter(Name = nameof(ParentViewModel))]
 	public IViewModel<object>? ParentViewModel { get; set; }
 
 	[Parameter]

@@ -170,23 +170,9 @@ public class ListProxy<T> : IList<T>, IReadOnlyList<T>, INotifyCollectionChanged
     {
         if (IsNull(item)) throw new InvalidOperationException("Vous ne pouvez pas insérer de valeur null dans un objet de type '" + GetType().FullName + "'.");
 
-        int count = _list.Count;
-
-        T[]? movedItems = null;
-        if (count != 0)
-        {
-            // Holds the items from index to the end that shift right; with 5 items and index 2 it
-            // copies 3.
-            movedItems = new T[count - index];
-            _list.CopyTo(index, movedItems, 0, movedItems.Length);
-        }
-
         _list.Insert(index, item);
 
-        #nullable disable
-        // Listeners get a Move for the shifted items, from index to index + 1, before the Add.
-        if (count != 0) CollectionChanged?.Invoke(this, new(NotifyCollectionChangedAction.Move, movedItems, index + 1, index));
-        #nullable restore
+        // A single Add: the items after index shift right as part of it, with no Move of their own.
         CollectionChanged?.Invoke(this, new(NotifyCollectionChangedAction.Add, item, index));
     }
 
@@ -197,22 +183,8 @@ public class ListProxy<T> : IList<T>, IReadOnlyList<T>, INotifyCollectionChanged
         if (collection == null) throw new ArgumentNullException(nameof(collection));
         if (collection.Any(a => IsNull(a))) throw new InvalidOperationException("Vous ne pouvez pas insérer de valeur null dans un objet de type '" + GetType().FullName + "'.");
 
-        int count = _list.Count;
-
-        T[]? movedItems = null;
-        if (count != 0)
-        {
-            movedItems = new T[count - index];
-            _list.CopyTo(index, movedItems, 0, movedItems.Length);
-        }
-
         _list.InsertRange(index, collection);
 
-        #nullable disable
-        // The shifted block moves by the number inserted; inserting 2 at index 1 moves items from
-        // 1 to 3.
-        if (count != 0) CollectionChanged?.Invoke(this, new(NotifyCollectionChangedAction.Move, movedItems, index + collection.Count(), index));
-        #nullable restore
         CollectionChanged?.Invoke(this, new(NotifyCollectionChangedAction.Add, new List<T>(collection), index));
     }
 
@@ -245,8 +217,8 @@ public class ListProxy<T> : IList<T>, IReadOnlyList<T>, INotifyCollectionChanged
     /// <inheritdoc For="List{T}" path="//member[@name='RemoveRange']/*"/>
     public void RemoveRange(int index, int count)
     {
-        // An empty list rejects every index here, even with count 0.
-        if (!(index >= 0 && index < Count) || count < 0) throw new ArgumentOutOfRangeException(nameof(index));
+        // As for List<T>, index may equal Count when count is 0.
+        if (index < 0 || count < 0) throw new ArgumentOutOfRangeException(nameof(index));
         // With 5 items, index 3 and count 3 fail: 3 + 3 = 6 > 5.
         if (index + count > Count) throw new ArgumentException($"La plage fourni est incorrect (de l'index {index} à {index + count - 1} pour un index de fin à {Count - 1}).");
 
@@ -274,8 +246,8 @@ public class ListProxy<T> : IList<T>, IReadOnlyList<T>, INotifyCollectionChanged
     /// <returns>Si l'objet est <see langword="null"/>.</returns>
     private static bool IsNull(T item)
     {
-        // Value types can never be null, so they skip the comparison.
-        if (typeof(T).IsValueType) return false;
+        // Value types other than Nullable<T> can never be null, so they skip the comparison.
+        if (typeof(T).IsValueType && Nullable.GetUnderlyingType(typeof(T)) == null) return false;
         return item == null;
     }
 }

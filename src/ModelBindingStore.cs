@@ -3,8 +3,8 @@ using System.Reflection;
 namespace ZalnoMex.Blazor.MVVM;
 
 /// <summary>
-/// A process-wide cache of binding maps and compiled expressions. The dictionaries are not locked,
-/// so concurrent first registration can corrupt them.
+/// A process-wide cache of binding maps and compiled expressions. Each dictionary is locked on
+/// use, so concurrent first registrations stay consistent.
 /// </summary>
 internal static class ModelBindingStore
 {
@@ -13,15 +13,18 @@ internal static class ModelBindingStore
 
     public static ModelBindingInfo RegisterBinding(Type modelType, Type viewModelType)
     {
-        // A null result is stored too, so a pair with no bound properties is cached as null and
-        // always returns null.
-        if (!_store.TryGetValue((modelType, viewModelType), out var binding))
+        lock (_store)
         {
-            binding = CreateBinding(modelType, viewModelType);
-            _store.Add((modelType,viewModelType), binding);
-        }
+            // A null result is stored too, so a pair with no bound properties is cached as null and
+            // always returns null.
+            if (!_store.TryGetValue((modelType, viewModelType), out var binding))
+            {
+                binding = CreateBinding(modelType, viewModelType);
+                _store.Add((modelType,viewModelType), binding);
+            }
 
-        return binding;
+            return binding;
+        }
     }
     
     private static ModelBindingInfo CreateBinding(Type modelType, Type viewModelType)
@@ -61,14 +64,18 @@ internal static class ModelBindingStore
 
     public static bool TryGetStoredExpression(PropertyInfo propertyInfo,out ModelBindingExpression expression)
     {
-        return _expressionStore.TryGetValue(propertyInfo,out expression);
+        lock (_expressionStore)
+            return _expressionStore.TryGetValue(propertyInfo,out expression);
     }
     
     public static void StorePropertyExpression(PropertyInfo propertyInfo, ModelBindingExpression expression)
     {
-        // Keeps the first stored expression, so a second build for the same property is discarded.
-        if(_expressionStore.ContainsKey(propertyInfo))
-            return;
-        _expressionStore.Add(propertyInfo,expression);
+        lock (_expressionStore)
+        {
+            // Keeps the first stored expression, so a second build for the same property is discarded.
+            if(_expressionStore.ContainsKey(propertyInfo))
+                return;
+            _expressionStore.Add(propertyInfo,expression);
+        }
     }
 }

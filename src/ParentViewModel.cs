@@ -6,7 +6,7 @@ namespace ZalnoMex.Blazor.MVVM;
 /// Cascades a view model under the fixed name "ParentViewModel"; only receivers asking for that
 /// name get it.
 /// </summary>
-public sealed class ParentViewModel : CascadingValue<IViewModel<object>>
+public sealed class ParentViewModel : CascadingValue<IViewModel<object>>, IComponent
 {
 	public ParentViewModel()
 	{
@@ -15,4 +15,13 @@ public sealed class ParentViewModel : CascadingValue<IViewModel<object>>
 		Name = "ParentViewModel";
 	}
 
+	/// <summary>
+	/// The base class resets Name and IsFixed on each parameter set, so they are passed on with
+	/// the parameters.
+	/// </summary>
+	Task IComponent.SetParametersAsync(ParameterView parameters)
+	{
+		var values = new Dictionary<string, object>(parameters.ToDictionary()) { [nameof(Name)] = Name, [nameof(IsFixed)] = IsFixed };
+		return SetParametersAsync(ParameterView.FromDictionary(values));
+	}
 }

@@ -3,7 +3,7 @@ using System.Reflection;
 namespace ZalnoMex.Blazor.MVVM;
 
 /// <summary>
-/// A per-type cache of RefreshParent info. It has no locking.
+/// A per-type cache of RefreshParent info, locked on registration.
 /// </summary>
 internal static class RefreshParentStore
 {
@@ -13,13 +13,16 @@ internal static class RefreshParentStore
         
     public static RefreshParentInfo RegisterViewModel(Type type)
     {
-        if (IsViewModelRegistered(type))
-            return _store[type];
-            
-        var refreshParentInfo = CreateRefreshingInfo(type);
-        _store.Add(type, refreshParentInfo);
+        lock (_store)
+        {
+            if (IsViewModelRegistered(type))
+                return _store[type];
 
-        return refreshParentInfo;
+            var refreshParentInfo = CreateRefreshingInfo(type);
+            _store.Add(type, refreshParentInfo);
+
+            return refreshParentInfo;
+        }
     }
 
     private static RefreshParentInfo CreateRefreshingInfo(Type type)

@@ -37,7 +37,7 @@ public abstract class ViewBase<TViewModel, TModel> : ComponentBase, IView<TViewM
 	[Inject]
 	public TViewModel ViewModel { get; set; }
 
-	[CascadingParameter]
+	[CascadingParameter(Name = nameof(ParentViewModel))]
 	public IViewModel<object>? ParentViewModel { get; set; }
 
 	/// <summary>
@@ -83,7 +83,9 @@ public abstract class ViewBase<TViewModel, TModel> : ComponentBase, IView<TViewM
 		ViewModel.ParentViewModel = ParentViewModel;
 		ViewModel.Key = Key;
 
-		(ViewModel as WithBindingViewModelBase<TModel>).KeySelector = KeySelector;
+		// Only the library's view models hold a key selector.
+		if (ViewModel is WithBindingViewModelBase<TModel> viewModel)
+			viewModel.KeySelector = KeySelector;
 
 		ViewModel.OnInitialized();
 	}

@@ -141,7 +141,7 @@ namespace ZalnoMex.Blazor.MVVM
                 else if (args.Action == NotifyCollectionChangedAction.Replace)
                     ReplaceInCollection(propertyName, args.NewStartingIndex, args.NewItems!.Count);
                 else if (args.Action == NotifyCollectionChangedAction.Move)
-                    MoveInCollection(propertyName, args.NewStartingIndex, args.OldStartingIndex, args.NewItems!.Count);
+                    MoveInCollection(propertyName, args.OldStartingIndex, args.NewStartingIndex, args.NewItems!.Count);
             }
             else if (ModelPersistMode == ModelPersistMode.OnChange && !IsLoading)
                 OnCollectionChanged(new ViewModelCollectionChangedEventArgs(propertyName, false));
@@ -199,7 +199,7 @@ namespace ZalnoMex.Blazor.MVVM
         {
             // Moves only when the source range's last index is tracked, so an untracked range
             // leaves the pending map untouched. Entries are copied to the destination first, then
-            // the source slots are reset to the unset marker.
+            // the source slots outside the destination are reset to the unset marker.
             if ((_collectionPendingChanges?.TryGetValue(propertyName, out var values) ?? false) && values.ContainsKey(oldStartIndex + count - 1))
             {
                 for (int i = 0; i < count; i++)
@@ -207,9 +207,10 @@ namespace ZalnoMex.Blazor.MVVM
                     values[i + newStartIndex] = values[i + oldStartIndex];
                 }
 
-                for (int i = oldStartIndex; i <= newStartIndex; i++)
+                for (int i = oldStartIndex; i < oldStartIndex + count; i++)
                 {
-                    values[i] = UnsetNotifyCollectionChangedAction();
+                    if (i < newStartIndex || i >= newStartIndex + count)
+                        values[i] = UnsetNotifyCollectionChangedAction();
                 }
             }
         }

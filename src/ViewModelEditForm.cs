@@ -15,7 +15,7 @@ public class ViewModelEditForm : EditForm
     /// <summary>
     /// Le <see cref="ViewModelBase"/> parent.
     /// </summary>
-    [CascadingParameter]
+    [CascadingParameter(Name = nameof(ParentViewModel))]
     private IViewModel<object> ViewModel { get; set; } = null!;
 
     /// <inheritdoc />

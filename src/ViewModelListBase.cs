@@ -49,9 +49,9 @@ namespace ZalnoMex.Blazor.MVVM
             get => _items[index];
             set
             {
+                // The replaced item's key leaves the map, and the new item's key points at this slot.
+                _itemKeys.Remove(KeySelector(_items[index]));
                 _items[index] = value;
-                // The replaced item's key stays in the map; only the new item's key is pointed at
-                // this slot.
                 _itemKeys[KeySelector(value)] = index;
             }
         }
@@ -196,6 +196,9 @@ namespace ZalnoMex.Blazor.MVVM
             // then the new key takes 1.
             RefreshItemKeys(add: true, itemIndex: index);
             _itemKeys.Add(KeySelector(item), index);
+            // The current record moves along with the items after the insertion point.
+            if (_currentModelIndex >= index)
+                _currentModelIndex++;
         }
 
         /// <summary>
@@ -214,6 +217,8 @@ namespace ZalnoMex.Blazor.MVVM
                 // Keys after the removed position move down one. Example: removing at 2 turns
                 // positions 3 and 4 into 2 and 3.
                 RefreshItemKeys(add: false, itemIndex: index);
+                if (index < _currentModelIndex)
+                    _currentModelIndex--;
                 RefreshModelIndex();
                 return true;
             }
@@ -231,6 +236,9 @@ namespace ZalnoMex.Blazor.MVVM
             _itemKeys.Remove(KeySelector(_items[index]));
             _items.RemoveAt(index);
             RefreshItemKeys(add: false, itemIndex: index);
+            // The current record keeps its place when an item before it leaves.
+            if (index < _currentModelIndex)
+                _currentModelIndex--;
             RefreshModelIndex();
         }
 

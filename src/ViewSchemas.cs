@@ -9,7 +9,7 @@ namespace ZalnoMex.Blazor.MVVM;
 internal static class ViewSchemas
 {
 	/// <summary>
-	/// A plain Dictionary with no locking, so concurrent first-time checks of a view type are not
+	/// Locked on each read and write, so concurrent first-time checks of a view type are
 	/// synchronized.
 	/// </summary>
 	private static readonly Dictionary<Type, List<string>> _registeredViewProperties = new();
@@ -17,7 +17,9 @@ internal static class ViewSchemas
 	public static ViewParameterRegistrationResult HasParameterAttribute(Type viewType, string propertyName, object propertyValue)
 	{
 		// A cached name skips only the attribute lookup; the type test runs for each value.
-		var confirmed = _registeredViewProperties.TryGetValue(viewType, out var properties) && properties.Contains(propertyName);
+		bool confirmed;
+		lock (_registeredViewProperties)
+			confirmed = _registeredViewProperties.TryGetValue(viewType, out var properties) && properties.Contains(propertyName);
 
 		// Only public instance properties count; case must match exactly.
 		var property = viewType.GetProperty(propertyName, BindingFlags.Public | BindingFlags.Instance);
@@ -28,22 +30,24 @@ internal static class ViewSchemas
 		if (!confirmed && Attribute.GetCustomAttribute(property, typeof(ParameterAttribute)) == null)
 			return ViewParameterRegistrationResult.PropertyHasNoAttribute;
 
-		// Uses the runtime type of the value, so a null value throws here rather than returning
-		// TypeNotMatch.
-		if (!property.PropertyType.IsAssignableFrom(propertyValue.GetType()))
+		// Uses the runtime type of the value; a null value fits any property that can hold null.
+		if (propertyValue is null ? property.PropertyType.IsValueType && Nullable.GetUnderlyingType(property.PropertyType) == null : !property.PropertyType.IsAssignableFrom(propertyValue.GetType()))
 			return ViewParameterRegistrationResult.TypeNotMatch;
 
 		if (confirmed)
 			return ViewParameterRegistrationResult.Ok;
 
-		if (!_registeredViewProperties.TryGetValue(viewType, out properties))
+		lock (_registeredViewProperties)
 		{
-			properties = new List<string>();
-			_registeredViewProperties[viewType] = properties;
-		}
+			if (!_registeredViewProperties.TryGetValue(viewType, out var properties))
+			{
+				properties = new List<string>();
+				_registeredViewProperties[viewType] = properties;
+			}
 
-		// Recorded only after every check passes, so failed names are checked again each time.
-		properties.Add(propertyName);
+			// Recorded only after every check passes, so failed names are checked again each time.
+			properties.Add(propertyName);
+		}
 
 		return ViewParameterRegistrationResult.Ok;
 	}

@@ -1088,7 +1088,11 @@ public abstract class WithBindingViewModelBase<TModel> : IViewModel<TModel>, IDi
         if (!_disposedValue)
         {
             if (disposing)
+            {
+                // A disposed child leaves its parent, which then no longer validates or saves it.
+                ParentViewModel?.ChildrenViewModels.Remove(this);
                 DisposeManagedResources();
+            }
             _disposedValue = true;
         }
     }

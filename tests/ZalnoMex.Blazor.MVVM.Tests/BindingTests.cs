@@ -42,6 +42,24 @@ public class BindingTests : TestBase
     }
 
     [Fact]
+    public async Task MovedItemsOfACollectionAreWrittenAtSave()
+    {
+        var vm = await Start(new ShelfViewModel());
+        vm.Books.AddRange(new[] { "a", "b", "c" });
+        Assert.True(await vm.SaveAsync());
+
+        vm.Books.Add("d");
+        vm.Books.Move(3, 0);
+        Assert.True(await vm.SaveAsync());
+        Assert.Equal(new[] { "d", "a", "b", "c" }, vm.Model.Books);
+
+        vm.Books.Insert(0, "e");
+        vm.Books.Move(0, 4);
+        Assert.True(await vm.SaveAsync());
+        Assert.Equal(new[] { "d", "a", "b", "c", "e" }, vm.Model.Books);
+    }
+
+    [Fact]
     public async Task BoundModelPropertiesAreWrittenOnChange()
     {
         var vm = await Start(new PersonViewModel { PersistMode = ModelPersistMode.OnChange });

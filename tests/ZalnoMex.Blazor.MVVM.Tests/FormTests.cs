@@ -42,18 +42,33 @@ public class FormTests : TestBase
         var events = new List<string>();
         validator.FieldValidationStart += f => events.Add("field start " + f.FieldName);
         validator.FieldValidationEnd += f => events.Add("field end " + f.FieldName);
-        validator.Gate = new TaskCompletionSource();
 
+        // A superseded check that ends first leaves the series to the newer one.
+        var (first, second) = (new TaskCompletionSource(), new TaskCompletionSource());
+        validator.Gate = first;
         cut.Find("#name").Change("Tak");
-        var first = validator.Tokens[^1];
+        validator.Gate = second;
         cut.Find("#name").Change("Taken");
-        Assert.True(first.IsCancellationRequested);
+        Assert.True(validator.Tokens[^2].IsCancellationRequested);
+        await cut.InvokeAsync(first.SetResult);
         Assert.False(validator.Validating.IsCompleted);
 
-        await cut.InvokeAsync(validator.Gate.SetResult);
+        await cut.InvokeAsync(second.SetResult);
         await validator.Validating;
         await cut.WaitForAssertionAsync(() => Assert.Equal(new[] { "field start Name", "field start Name", "field end Name", "field end Name" }, events));
         Assert.Contains("Name taken", cut.Markup);
+
+        // A superseded check that ends last finds the series already completed.
+        (first, second) = (new TaskCompletionSource(), new TaskCompletionSource());
+        validator.Gate = first;
+        cut.Find("#name").Change("Tak");
+        validator.Gate = second;
+        cut.Find("#name").Change("Taken");
+        await cut.InvokeAsync(second.SetResult);
+        await validator.Validating;
+        await cut.InvokeAsync(first.SetResult);
+        await cut.WaitForAssertionAsync(() => Assert.Equal(8, events.Count));
+        Assert.Equal("field end Name", events[^1]);
     }
 
     [Fact]

@@ -15,6 +15,8 @@ public class ListProxyTests
 
         list.Add("c");
         list.Insert(1, "x");
+        list.InsertRange(0, new[] { "y" });
+        list[0] = "z";
         list.Remove("x");
         list.RemoveRange(1, 2);
         list.Clear();
@@ -22,10 +24,11 @@ public class ListProxyTests
         Assert.Equal(new[]
         {
             "Add c 2 -1",
-            "Move b,c 2 1",
             "Add x 1 -1",
-            "Remove x -1 1",
-            "Remove b,c -1 1",
+            "Add y 0 -1",
+            "Replace z 0 0",
+            "Remove x -1 2",
+            "Remove a,b -1 1",
             "Reset  -1 -1",
         }, events);
         Assert.Throws<InvalidOperationException>(() => list.Add(null));

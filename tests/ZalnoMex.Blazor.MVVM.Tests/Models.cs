@@ -1,4 +1,6 @@
+using System.Collections.ObjectModel;
 using System.ComponentModel.DataAnnotations;
+using System.Reflection;
 
 namespace ZalnoMex.Blazor.MVVM.Tests;
 
@@ -72,6 +74,20 @@ public class PeopleViewModel : ViewModelListBase<Person>
     public override Task<object> OnDeleteManyAsync(IEnumerable<object> models) => DeleteMany?.Invoke(models) ?? base.OnDeleteManyAsync(models);
 }
 
+/// <summary>A bound collection whose items can move.</summary>
+public class Books : ObservableCollection<string>
+{
+    public void AddRange(IEnumerable<string> items) { foreach (var item in items) Add(item); }
+}
+
+public class Shelf { [BindViewModel] public Books Books { get; } = new(); }
+
+public class ShelfViewModel : ViewModelBase<Shelf>
+{
+    public ShelfViewModel() => Books.CollectionChanged += SetCollectionProperty;
+    public Books Books { get; } = new();
+}
+
 public class Label
 {
     public string Text { get; set; }
@@ -103,3 +119,12 @@ public class NameViewModel<TModel> : ViewModelBase<TModel> where TModel : class
 public class MissingName { [BindViewModel(ViewModelPropertyName = "Missing")] public string Name { get; set; } }
 public class AllowedMissingName { [BindViewModel(ViewModelPropertyName = "Missing", AllowUnmatch = true)] public string Name { get; set; } }
 public class NumberName { [BindViewModel] public int Name { get; set; } }
+
+/// <summary>An app's own view model, which implements the interface and no library base class.</summary>
+public class InterfaceViewModel : DispatchProxy
+{
+    protected override object Invoke(MethodInfo method, object[] args) =>
+        method.ReturnType == typeof(Task) ? Task.CompletedTask : null;
+}
+
+public class InterfaceView : ViewBase<IViewModel<Person>, Person> { }

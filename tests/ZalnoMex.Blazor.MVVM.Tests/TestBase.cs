@@ -2,7 +2,7 @@ using Bunit;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
-// The library's caches are static and unlocked, as a single-threaded browser app needs.
+// NameValidator.Last is shared, so the tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace ZalnoMex.Blazor.MVVM.Tests;

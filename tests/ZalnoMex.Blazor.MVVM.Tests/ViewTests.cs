@@ -1,5 +1,7 @@
 using Bunit;
 using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
+using System.Reflection;
 using Xunit;
 using ZalnoMex.Blazor.MVVM.Tests.Views;
 
@@ -54,6 +56,14 @@ public class ViewTests : TestBase
     }
 
     [Fact]
+    public void AViewRunsOverItsOwnViewModelImplementation()
+    {
+        Services.AddTransient(_ => DispatchProxy.Create<IViewModel<Person>, InterfaceViewModel>());
+
+        Assert.NotNull(Render<InterfaceView>().Instance.ViewModel);
+    }
+
+    [Fact]
     public async Task AChildViewJoinsItsParentViewModel()
     {
         var cut = Render<PersonView>(p => p.AddChildContent<PersonItemView>());
@@ -61,6 +71,7 @@ public class ViewTests : TestBase
         var child = cut.FindComponent<PersonItemView>().Instance.ViewModel;
 
         Assert.Same(parent, child.ParentViewModel);
+        Assert.True(cut.FindComponent<ParentViewModel>().Instance.IsFixed);
         Assert.Same(child, Assert.Single(parent.ChildrenViewModels));
         Assert.Equal(1, child.Level);
 
@@ -94,12 +105,18 @@ public class ViewTests : TestBase
         list.SetModel(linus);
         list.SetModel(linus);
         Assert.Same(linus, list.Model);
+        list.SetModel(ada);
         list.Insert(0, grace);
+        Assert.Same(ada, list.Model);
         Assert.Equal(new[] { grace, ada, linus }, new[] { grace, ada, linus }.Select(p => list.SearchItem(p.GetHashCode())));
         list.Remove(grace);
+        Assert.Same(ada, list.Model);
         Assert.Equal(new[] { ada, linus }, new[] { ada, linus }.Select(p => list.SearchItem(p.GetHashCode())));
         Assert.Null(list.SearchItem(grace.GetHashCode()));
-        Assert.Equal(new[] { linus, linus }, changes);
+        Assert.Equal(new[] { linus, ada, ada }, changes);
+        list[1] = grace;
+        Assert.Null(list.SearchItem(linus.GetHashCode()));
+        list[1] = linus;
 
         list.DeleteMany = _ => Task.FromResult<object>(new TestError());
         Assert.False(await list.DeleteManyAsync(p => p == ada));
@@ -120,6 +137,8 @@ public class ViewTests : TestBase
         Assert.Throws<InvalidOperationException>(() => parameters["Unknown"] = 1);
         Assert.Throws<InvalidOperationException>(() => parameters.Add("Key", "seven"));
         parameters.Add("Key", 7);
+        Assert.Throws<InvalidOperationException>(() => parameters["Key"] = null);
+        parameters["ChildContent"] = null;
         // A name accepted once still has each value's type checked.
         Assert.Throws<InvalidOperationException>(() => new ViewParameters(typeof(PersonView))["Key"] = "eight");
         parameters["ChildContent"] = (RenderFragment)(builder => builder.AddContent(0, "inner"));

@@ -19,6 +19,7 @@ public class NameValidator : AsyncValidatorBase
     {
         Tokens.Add(cancellationToken);
         await Gate.Task;
+        cancellationToken.ThrowIfCancellationRequested();
         MessageStore.Clear(fieldIdentifier);
         if (fieldIdentifier.Model is PersonViewModel { Name: "Taken" } && fieldIdentifier.FieldName == nameof(PersonViewModel.Name))
             MessageStore.Add(fieldIdentifier, "Name taken");
