@@ -257,21 +257,21 @@ namespace ZalnoMex.Blazor.MVVM
 
         public override void BindModel<TValue>(Expression<Func<TValue>> modelExpression, Expression<Func<TValue>> viewModelExpression, ModelPersistMode persistMode)
         {
-            Seed(modelExpression, viewModelExpression, persistMode);
+            AddBinding(modelExpression, viewModelExpression, persistMode);
         }
 
         private void BindModel(ModelBindingExpression modelExpression, ModelBindingExpression viewModelExpression, ModelPersistMode persistMode)
         {
-            Seed(modelExpression, viewModelExpression, persistMode);
+            AddBinding(modelExpression, viewModelExpression, persistMode);
         }
 
         public override void BindModelDictionary<TKey, TValue>(ObservableDictionary<TKey, TValue> dictionary,
             TKey key, Expression<Func<TValue>> rightExpression, ModelPersistMode modelPersistMode)
         {
-            Seed(dictionary, key, this, rightExpression, modelPersistMode);
+            AddBinding(dictionary, key, this, rightExpression, modelPersistMode);
         }
 
-        private void Seed<TValue>(Expression<Func<TValue>> modelExpression, Expression<Func<TValue>> viewModelExpression, ModelPersistMode persistMode)
+        private void AddBinding<TValue>(Expression<Func<TValue>> modelExpression, Expression<Func<TValue>> viewModelExpression, ModelPersistMode persistMode)
         {
             // Binding needs the model instance, so binding calls must come after SetModel.
             if (Model == null)
@@ -293,7 +293,7 @@ namespace ZalnoMex.Blazor.MVVM
             FinalizeBinding<TModel>(modelBinding, null);
         }
 
-        private void Seed(ModelBindingExpression modelExpression, ModelBindingExpression viewModelExpression, ModelPersistMode persistMode)
+        private void AddBinding(ModelBindingExpression modelExpression, ModelBindingExpression viewModelExpression, ModelPersistMode persistMode)
         {
             var modelBinding = new ModelBinding<TModel>(Model, this, modelExpression, viewModelExpression, persistMode);
 
@@ -326,7 +326,7 @@ namespace ZalnoMex.Blazor.MVVM
             FinalizeBinding<TModel>(modelBinding, null);
         }
 
-        private void Seed<TKey, TValue, TRightModel>(ObservableDictionary<TKey, TValue> dictionary, TKey key, IViewModel<TRightModel> rightViewModel,
+        private void AddBinding<TKey, TValue, TRightModel>(ObservableDictionary<TKey, TValue> dictionary, TKey key, IViewModel<TRightModel> rightViewModel,
             Expression<Func<TValue>> rightExpression, ModelPersistMode persistMode)
         {
             if (dictionary == null)

@@ -314,32 +314,32 @@ public abstract class WithBindingViewModelBase<TModel> : IViewModel<TModel>, IDi
     #region BindViewModel
     public void BindViewModel<TRightModel, TValue>(IViewModel<TRightModel> rightViewModel, Expression<Func<TValue>> leftExpression, Expression<Func<TValue>> rightExpression, ViewModelBindingWay bindingWay)
     {
-        Seed<TRightModel, TValue, TValue>(rightViewModel, leftExpression, rightExpression, bindingWay, null, null);
+        AddBinding<TRightModel, TValue, TValue>(rightViewModel, leftExpression, rightExpression, bindingWay, null, null);
     }
 
     public void BindViewModel<TRightModel, TLeftValue, TRightValue>(IViewModel<TRightModel> rightViewModel, Expression<Func<TLeftValue>> leftExpression, Expression<Func<TRightValue>> rightExpression, ViewModelBindingWay bindingWay, Converter<TLeftValue, TRightValue> leftToRightConverter, Converter<TRightValue, TLeftValue> rightToLeftConverter)
     {
-        Seed(rightViewModel, leftExpression, rightExpression, bindingWay, leftToRightConverter, rightToLeftConverter);
+        AddBinding(rightViewModel, leftExpression, rightExpression, bindingWay, leftToRightConverter, rightToLeftConverter);
     }
 
     public void BindViewModel<TRightModel, TLeftValue>(IViewModel<TRightModel> rightViewModel, Expression<Func<TLeftValue>> leftExpression, Expression<Action> rightExpression, ViewModelBindingWay bindingWay)
     {
-        Seed(rightViewModel, leftExpression, rightExpression, bindingWay);
+        AddBinding(rightViewModel, leftExpression, rightExpression, bindingWay);
     }
 
     public void BindViewModel<TRightModel, TLeftValue>(IViewModel<TRightModel> rightViewModel, Expression<Func<TLeftValue>> leftExpression, Expression<Action<TLeftValue>> rightExpression, ViewModelBindingWay bindingWay)
     {
-        Seed<TRightModel, TLeftValue, TLeftValue>(rightViewModel, leftExpression, rightExpression, bindingWay, null);
+        AddBinding<TRightModel, TLeftValue, TLeftValue>(rightViewModel, leftExpression, rightExpression, bindingWay, null);
     }
 
     public void BindViewModel<TRightModel, TLeftValue, TRightValue>(IViewModel<TRightModel> rightViewModel, Expression<Func<TLeftValue>> leftExpression, Expression<Action<TRightValue>> rightExpression, ViewModelBindingWay bindingWay, Converter<TLeftValue, TRightValue> converter)
     {
-        Seed(rightViewModel, leftExpression, rightExpression, bindingWay, converter);
+        AddBinding(rightViewModel, leftExpression, rightExpression, bindingWay, converter);
     }
 
     private void BindViewModel<TRightModel>(IViewModel<TRightModel> rightViewModel, LambdaExpression leftExpression, Expression<Action> rightExpression, ViewModelBindingWay bindingWay)
     {
-        Seed(rightViewModel, leftExpression, rightExpression, bindingWay);
+        AddBinding(rightViewModel, leftExpression, rightExpression, bindingWay);
     }
     #endregion
 
@@ -356,7 +356,7 @@ public abstract class WithBindingViewModelBase<TModel> : IViewModel<TModel>, IDi
     /// <param name="bindingWay">Direction du binding</param>
     public void BindViewModelDictionary<TKey, TValue>(ObservableDictionary<TKey, TValue> dictionary, TKey key, Expression<Func<TValue>> rightExpression, ViewModelBindingWay bindingWay)
     {
-        Seed<TKey, TValue, TModel>(dictionary, key, this, rightExpression, bindingWay);
+        AddBinding<TKey, TValue, TModel>(dictionary, key, this, rightExpression, bindingWay);
     }
 
     #endregion
@@ -384,8 +384,8 @@ public abstract class WithBindingViewModelBase<TModel> : IViewModel<TModel>, IDi
             // Level 1.
             Level = ParentViewModel.Level + 1;
             ParentViewModel.AddChild(this);
-            var list = RefreshParentStore.RegisterViewModel(GetType());
-            if (list == null)
+            var refreshParentInfo = RefreshParentStore.RegisterViewModel(GetType());
+            if (refreshParentInfo == null)
                 return;
 
             // Each registered entry gives a level count, and the walk climbs that many minus one
@@ -393,17 +393,17 @@ public abstract class WithBindingViewModelBase<TModel> : IViewModel<TModel>, IDi
             // example, a count of 1 binds to the direct parent, and a count of 3 binds to the
             // grandparent's parent. The chosen ancestor is then refreshed one-way when the bound
             // property changes.
-            foreach (var item in list)
+            foreach (var item in refreshParentInfo)
             {
                 var parentVm = ParentViewModel;
-                var level = item.Value.Item1;
+                var level = item.Value.Depth;
                 while (--level > 0)
                 {
                     if (parentVm.ParentViewModel is null)
                         break;
                     parentVm = parentVm.ParentViewModel;
                 }
-                BindViewModel<object>(parentVm, list.CreateExpression(this, item.Value.Item2), () => parentVm.Refresh(), ViewModelBindingWay.OneWay);
+                BindViewModel<object>(parentVm, refreshParentInfo.CreateExpression(this, item.Value.PropertyInfo), () => parentVm.Refresh(), ViewModelBindingWay.OneWay);
             }
         }
     }
@@ -821,7 +821,7 @@ public abstract class WithBindingViewModelBase<TModel> : IViewModel<TModel>, IDi
     }
     #endregion
     #region binding
-    private void Seed<TRightModel, TLeftValue, TRightValue>(IViewModel<TRightModel> rightViewModel, Expression<Func<TLeftValue>> leftExpression, Expression<Func<TRightValue>> rightExpression, ViewModelBindingWay bindingWay, Converter<TLeftValue, TRightValue> leftToRightConverter, Converter<TRightValue, TLeftValue> rightToLeftConverter)
+    private void AddBinding<TRightModel, TLeftValue, TRightValue>(IViewModel<TRightModel> rightViewModel, Expression<Func<TLeftValue>> leftExpression, Expression<Func<TRightValue>> rightExpression, ViewModelBindingWay bindingWay, Converter<TLeftValue, TRightValue> leftToRightConverter, Converter<TRightValue, TLeftValue> rightToLeftConverter)
     {
         // The left property must have a setter only for TwoWay bindings. The right property must
         // always have one, because it is always written.
@@ -840,7 +840,7 @@ public abstract class WithBindingViewModelBase<TModel> : IViewModel<TModel>, IDi
         FinalizeBinding(binding, rightViewModel);
     }
 
-    private void Seed<TRightModel, TLeftValue>(IViewModel<TRightModel> rightViewModel, Expression<Func<TLeftValue>> leftExpression, Expression<Action> rightExpression, ViewModelBindingWay bindingWay)
+    private void AddBinding<TRightModel, TLeftValue>(IViewModel<TRightModel> rightViewModel, Expression<Func<TLeftValue>> leftExpression, Expression<Action> rightExpression, ViewModelBindingWay bindingWay)
     {
         CheckPropertyExpression(true, leftExpression, bindingWay);
         CheckMethodExpression(rightExpression, bindingWay);
@@ -848,7 +848,7 @@ public abstract class WithBindingViewModelBase<TModel> : IViewModel<TModel>, IDi
         FinalizeBinding(binding, rightViewModel);
     }
 
-    private void Seed<TRightModel, TLeftValue, TRightValue>(IViewModel<TRightModel> rightViewModel, Expression<Func<TLeftValue>> leftExpression, Expression<Action<TRightValue>> rightExpression, ViewModelBindingWay bindingWay, Converter<TLeftValue, TRightValue> leftToRightConverter)
+    private void AddBinding<TRightModel, TLeftValue, TRightValue>(IViewModel<TRightModel> rightViewModel, Expression<Func<TLeftValue>> leftExpression, Expression<Action<TRightValue>> rightExpression, ViewModelBindingWay bindingWay, Converter<TLeftValue, TRightValue> leftToRightConverter)
     {
         CheckPropertyExpression(true, leftExpression, bindingWay);
         CheckMethodExpression(rightExpression, bindingWay);
@@ -858,7 +858,7 @@ public abstract class WithBindingViewModelBase<TModel> : IViewModel<TModel>, IDi
         FinalizeBinding(binding, rightViewModel);
     }
 
-    private void Seed<TRightModel>(IViewModel<TRightModel> rightViewModel, LambdaExpression leftExpression, Expression<Action> rightExpression, ViewModelBindingWay bindingWay)
+    private void AddBinding<TRightModel>(IViewModel<TRightModel> rightViewModel, LambdaExpression leftExpression, Expression<Action> rightExpression, ViewModelBindingWay bindingWay)
     {
         CheckModelExpression(leftExpression);
         CheckMethodExpression(rightExpression, bindingWay);
@@ -866,7 +866,7 @@ public abstract class WithBindingViewModelBase<TModel> : IViewModel<TModel>, IDi
         FinalizeBinding(binding, rightViewModel);
     }
 
-    private void Seed<TKey, TValue, TRightModel>(ObservableDictionary<TKey, TValue> dictionary, TKey key, IViewModel<TRightModel> rightViewModel, Expression<Func<TValue>> rightExpression, ViewModelBindingWay bindingWay)
+    private void AddBinding<TKey, TValue, TRightModel>(ObservableDictionary<TKey, TValue> dictionary, TKey key, IViewModel<TRightModel> rightViewModel, Expression<Func<TValue>> rightExpression, ViewModelBindingWay bindingWay)
     {
         if (dictionary == null)
             throw new ArgumentNullException(nameof(dictionary));
@@ -877,20 +877,20 @@ public abstract class WithBindingViewModelBase<TModel> : IViewModel<TModel>, IDi
         FinalizeBinding(binding, dictionary, rightViewModel);
     }
 
-    internal static void CheckPropertyExpression<TValue>(bool isProperty1, Expression<Func<TValue>> expression, ViewModelBindingWay bindingWay)
+    internal static void CheckPropertyExpression<TValue>(bool isLeftProperty, Expression<Func<TValue>> expression, ViewModelBindingWay bindingWay)
     {
         CheckNotNullExpression(expression);
-        if (!(expression.Body is MemberExpression { Member: PropertyInfo propertyInfo1 }))
+        if (!(expression.Body is MemberExpression { Member: PropertyInfo propertyInfo }))
             throw new InvalidOperationException("L'expression fourni doit faire appel à une property.");
-        if (isProperty1)
+        if (isLeftProperty)
         {
-            if (bindingWay == ViewModelBindingWay.TwoWay && !propertyInfo1.CanWrite)
-                throw new InvalidOperationException($"En cas de binding TwoWay la property {propertyInfo1.Name} doit posséder un accesseur get et set.");
+            if (bindingWay == ViewModelBindingWay.TwoWay && !propertyInfo.CanWrite)
+                throw new InvalidOperationException($"En cas de binding TwoWay la property {propertyInfo.Name} doit posséder un accesseur get et set.");
         }
         else
         {
-            if (!propertyInfo1.CanWrite)
-                throw new InvalidOperationException($"La property {propertyInfo1.Name} de destination doit posséder un accesseur get et set.");
+            if (!propertyInfo.CanWrite)
+                throw new InvalidOperationException($"La property {propertyInfo.Name} de destination doit posséder un accesseur get et set.");
         }
     }
 
@@ -915,11 +915,11 @@ public abstract class WithBindingViewModelBase<TModel> : IViewModel<TModel>, IDi
     internal static void CheckModelExpression<TValue>(Expression<Func<TValue>> expression)
     {
         CheckNotNullExpression(expression);
-        if (!(expression.Body is MemberExpression { Member: PropertyInfo propertyInfo1 }))
+        if (!(expression.Body is MemberExpression { Member: PropertyInfo propertyInfo }))
             throw new InvalidOperationException("L'expression fourni doit faire appel à une property.");
 
-        if (!propertyInfo1.CanWrite)
-            throw new InvalidOperationException($"La property {propertyInfo1.Name} de destination doit posséder un accesseur get et set.");
+        if (!propertyInfo.CanWrite)
+            throw new InvalidOperationException($"La property {propertyInfo.Name} de destination doit posséder un accesseur get et set.");
     }
 
     internal static void CheckModelExpression(LambdaExpression expression)
@@ -928,9 +928,9 @@ public abstract class WithBindingViewModelBase<TModel> : IViewModel<TModel>, IDi
         // This version assumes the body is a member expression over a property. Any other body
         // throws a cast or null error here instead of the InvalidOperationException that the
         // generic overload throws.
-        var propertyInfo1 = ((MemberExpression)expression.Body).Member as PropertyInfo;
-        if (!propertyInfo1.CanWrite)
-            throw new InvalidOperationException($"La property {propertyInfo1.Name} de destination doit posséder un accesseur get et set.");
+        var propertyInfo = ((MemberExpression)expression.Body).Member as PropertyInfo;
+        if (!propertyInfo.CanWrite)
+            throw new InvalidOperationException($"La property {propertyInfo.Name} de destination doit posséder un accesseur get et set.");
     }
 
     private static void CheckNotNullExpression(Expression expression)
@@ -945,7 +945,7 @@ public abstract class WithBindingViewModelBase<TModel> : IViewModel<TModel>, IDi
         // A new binding is run once right away, so that the target starts in step with its source
         // before any change events arrive.
         InitializeBinding(binding);
-        SeedEvents(rightViewModel, true);
+        SubscribeEvents(rightViewModel, true);
     }
 
     internal void FinalizeBinding<TKey, TValue, TRightModel>(IBinding binding, ObservableDictionary<TKey, TValue> dictionary, IViewModel<TRightModel> rightViewModel)
@@ -954,13 +954,13 @@ public abstract class WithBindingViewModelBase<TModel> : IViewModel<TModel>, IDi
         // A dictionary binding starts from the entry's current value. The left side is the
         // dictionary, so this view model's own events are not subscribed.
         InitializeBinding(binding, dictionary.ValueFromKeyRef(binding.LeftPropertyName));
-        SeedEvents(rightViewModel, false);
-        SeedEvents(dictionary);
+        SubscribeEvents(rightViewModel, false);
+        SubscribeEvents(dictionary);
     }
 
-    private void SeedEvents<TRightModel>(IViewModel<TRightModel> rightViewModel, bool seedLeftPropertyEvent)
+    private void SubscribeEvents<TRightModel>(IViewModel<TRightModel> rightViewModel, bool subscribeLeftEvents)
     {
-        if (seedLeftPropertyEvent)
+        if (subscribeLeftEvents)
         {
             // Each handler is removed before it is added, so binding the same view model several
             // times leaves only one subscription and each change is handled once.
@@ -973,7 +973,7 @@ public abstract class WithBindingViewModelBase<TModel> : IViewModel<TModel>, IDi
             rightViewModel.PropertyChanged -= ViewModel_PropertyChanged;
             rightViewModel.CollectionChanged -= ViewModel_CollectionChanged;
         }
-        if (seedLeftPropertyEvent)
+        if (subscribeLeftEvents)
         {
             PropertyChanged += ViewModel_PropertyChanged;
             CollectionChanged += ViewModel_CollectionChanged;
@@ -986,7 +986,7 @@ public abstract class WithBindingViewModelBase<TModel> : IViewModel<TModel>, IDi
 
     }
 
-    private void SeedEvents<TKey, TValue>(ObservableDictionary<TKey, TValue> dictionary)
+    private void SubscribeEvents<TKey, TValue>(ObservableDictionary<TKey, TValue> dictionary)
     {
         dictionary.DictionaryChanged -= Dictionary_DictionaryChanged;
         dictionary.DictionaryChanged += Dictionary_DictionaryChanged;
