@@ -27,8 +27,8 @@ internal class MethodBinding<TLeftModel,TRightModel> : IBinding
         LeftPropertyName = leftPropertyInfo.Name;
         
         var rightMember = (MethodCallExpression)rightExpression.Body;
-        var rightPropertyInfo = rightMember.Method;
-        RightMemberName = rightPropertyInfo.Name;
+        var rightMethodInfo = rightMember.Method;
+        RightMemberName = rightMethodInfo.Name;
     }
 
     public ViewModelBindingWay BindingWay { get; }
@@ -73,8 +73,8 @@ internal class MethodBinding<TLeftModel,TRightModel,TValue> : IBinding
         LeftPropertyName = leftPropertyInfo.Name;
         
         var rightMember = (MethodCallExpression)rightExpression.Body;
-        var rightPropertyInfo = rightMember.Method;
-        RightMemberName = rightPropertyInfo.Name;
+        var rightMethodInfo = rightMember.Method;
+        RightMemberName = rightMethodInfo.Name;
     }
     
     public ViewModelBindingWay BindingWay { get; }
@@ -123,8 +123,8 @@ internal class MethodBinding<TLeftModel,TRightModel,TLeftValue,TRightValue> : IB
         LeftPropertyName = leftPropertyInfo.Name;
         
         var rightMember = (MethodCallExpression)rightExpression.Body;
-        var rightPropertyInfo = rightMember.Method;
-        RightMemberName = rightPropertyInfo.Name;
+        var rightMethodInfo = rightMember.Method;
+        RightMemberName = rightMethodInfo.Name;
     }
     
     public ViewModelBindingWay BindingWay { get; }

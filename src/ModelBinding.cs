@@ -12,8 +12,8 @@ internal class ModelBinding<TModel,TValue> : IBinding
 {
     private readonly Func<TValue> _getModelPropertyValueFunc;
     private readonly Func<TValue> _getViewModelPropertyValueFunc;
-    private readonly Action<TValue> _setModelPropertyValueFunc;
-    private readonly Action<TValue> _setViewModelPropertyValueFunc;
+    private readonly Action<TValue> _setModelPropertyValueAction;
+    private readonly Action<TValue> _setViewModelPropertyValueAction;
     private readonly ModelPersistMode _persistMode;
 
     public ModelBinding(TModel model, IViewModel<TModel> viewModel,
@@ -32,13 +32,13 @@ internal class ModelBinding<TModel,TValue> : IBinding
         var modelMemberExpression = (MemberExpression)modelExpression.Body;
         var modelPropertyInfo = modelMemberExpression.Member as PropertyInfo;
         LeftPropertyName = modelPropertyInfo.Name;
-        _setModelPropertyValueFunc = modelPropertyInfo.CreatePropertySetAction<TValue>(LeftObject);
+        _setModelPropertyValueAction = modelPropertyInfo.CreatePropertySetAction<TValue>(LeftObject);
        
 
         var viewModelMemberExpression = (MemberExpression)viewModelExpression.Body;
         var viewModelPropertyInfo = viewModelMemberExpression.Member as PropertyInfo;
         RightMemberName = viewModelPropertyInfo.Name;
-        _setViewModelPropertyValueFunc = viewModelPropertyInfo.CreatePropertySetAction<TValue>(RightObject);
+        _setViewModelPropertyValueAction = viewModelPropertyInfo.CreatePropertySetAction<TValue>(RightObject);
     }
     
     public ViewModelBindingWay BindingWay { get; }
@@ -58,13 +58,13 @@ internal class ModelBinding<TModel,TValue> : IBinding
             case ViewModelBindingSetDirection.LeftToRight:
                 // LeftToRight always copies the model into the view-model, whatever the persist
                 // mode.
-                _setViewModelPropertyValueFunc(_getModelPropertyValueFunc());
+                _setViewModelPropertyValueAction(_getModelPropertyValueFunc());
                 break;
             case ViewModelBindingSetDirection.RightToLeft:
                 // The non-short-circuit "|" evaluates both operands, which is harmless for plain
                 // bools. With OnSave the model is only written during a save pass.
                 if (_persistMode == ModelPersistMode.OnChange| saveMode)
-                    _setModelPropertyValueFunc(_getViewModelPropertyValueFunc());
+                    _setModelPropertyValueAction(_getViewModelPropertyValueFunc());
                 break;
         }
     }
@@ -78,8 +78,8 @@ internal class ModelBinding<TModel> : IBinding
 {
     private readonly Func<object,object> _getModelPropertyValueFunc;
     private readonly Func<object,object> _getViewModelPropertyValueFunc;
-    private readonly Action<object,object> _setModelPropertyValueFunc;
-    private readonly Action<object, object> _setViewModelPropertyValueFunc;
+    private readonly Action<object,object> _setModelPropertyValueAction;
+    private readonly Action<object, object> _setViewModelPropertyValueAction;
     private readonly ModelPersistMode _persistMode;
 
     public ModelBinding(TModel model, IViewModel<TModel> viewModel,
@@ -95,12 +95,12 @@ internal class ModelBinding<TModel> : IBinding
 
         LeftPropertyName = modelExpression.PropertyName;
         _getModelPropertyValueFunc = modelExpression.GetDelegate;
-        _setModelPropertyValueFunc = modelExpression.SetDelegate;
+        _setModelPropertyValueAction = modelExpression.SetDelegate;
 
 
         RightMemberName = viewModelExpression.PropertyName;
         _getViewModelPropertyValueFunc = viewModelExpression.GetDelegate;
-        _setViewModelPropertyValueFunc = viewModelExpression.SetDelegate;
+        _setViewModelPropertyValueAction = viewModelExpression.SetDelegate;
     }
 
     public ViewModelBindingWay BindingWay { get; }
@@ -119,11 +119,11 @@ internal class ModelBinding<TModel> : IBinding
             case ViewModelBindingSetDirection.LeftToRight:
                 // The delegates take their target object as an argument, so the same cached
                 // delegate can serve any instance of the type.
-                _setViewModelPropertyValueFunc(RightObject, _getModelPropertyValueFunc(LeftObject));
+                _setViewModelPropertyValueAction(RightObject, _getModelPropertyValueFunc(LeftObject));
                 break;
             case ViewModelBindingSetDirection.RightToLeft:
                 if (_persistMode == ModelPersistMode.OnChange | saveMode)
-                    _setModelPropertyValueFunc(LeftObject, _getViewModelPropertyValueFunc(RightObject));
+                    _setModelPropertyValueAction(LeftObject, _getViewModelPropertyValueFunc(RightObject));
                 break;
         }
     }

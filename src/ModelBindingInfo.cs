@@ -145,16 +145,16 @@ internal class ModelBindingInfo : IEnumerable<KeyValuePair<string,ModelBindingPr
                 Expression.Convert(parameterExpressionPropertyValue, propertyInfo.PropertyType);
         
             var accessorPropertyExpression = Expression.Property(unaryExpression, propertyInfo);
-            var blockExpression = Expression.Assign(accessorPropertyExpression, convertNewValueExpression);
-            var reassignLambdaExpression = Expression.Lambda<Action<object, object>>(blockExpression, parameterExpression, parameterExpressionPropertyValue);
+            var assignExpression = Expression.Assign(accessorPropertyExpression, convertNewValueExpression);
+            var reassignLambdaExpression = Expression.Lambda<Action<object, object>>(assignExpression, parameterExpression, parameterExpressionPropertyValue);
             reassignLambdaAction = reassignLambdaExpression.Compile();
         }
         
-        var lambdaExpression = new ModelBindingExpression(isSingleValueProperty ? ModelBindingExpressionType.Property: ModelBindingExpressionType.Collection,
+        var modelBindingExpression = new ModelBindingExpression(isSingleValueProperty ? ModelBindingExpressionType.Property: ModelBindingExpressionType.Collection,
             propertyName, getLambdaFunc, reassignLambdaAction);
-        ModelBindingStore.StorePropertyExpression(propertyInfo,lambdaExpression);
+        ModelBindingStore.StorePropertyExpression(propertyInfo,modelBindingExpression);
         
-        return lambdaExpression;
+        return modelBindingExpression;
 
     }
     

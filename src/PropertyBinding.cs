@@ -12,8 +12,8 @@ internal class PropertyBinding<TLeftModel,TRightModel,TLeftValue,TRightValue> : 
 {
     private readonly Func<TLeftValue> _getLeftPropertyValueFunc;
     private readonly Func<TRightValue> _getRightPropertyValueFunc;
-    private readonly Action<TLeftValue> _setLeftPropertyValueFunc;
-    private readonly Action<TRightValue> _setRightPropertyValueFunc;
+    private readonly Action<TLeftValue> _setLeftPropertyValueAction;
+    private readonly Action<TRightValue> _setRightPropertyValueAction;
     private readonly Converter<TLeftValue, TRightValue> _leftToRightConverter;
     private readonly Converter<TRightValue, TLeftValue> _rightToLeftConverter;
     
@@ -36,14 +36,14 @@ internal class PropertyBinding<TLeftModel,TRightModel,TLeftValue,TRightValue> : 
         // A left setter exists only for TwoWay, so RightToLeft on any other way throws a
         // NullReferenceException.
         if(BindingWay == ViewModelBindingWay.TwoWay)
-            _setLeftPropertyValueFunc = leftPropertyInfo.CreatePropertySetAction<TLeftValue>(LeftObject);
+            _setLeftPropertyValueAction = leftPropertyInfo.CreatePropertySetAction<TLeftValue>(LeftObject);
 
         var rightMemberExpression = (MemberExpression)rightExpression.Body;
         var rightPropertyInfo = rightMemberExpression.Member as PropertyInfo;
         RightMemberName = rightPropertyInfo.Name;
         // The right side is always writable, so the right property needs a setter even for one-way
         // bindings.
-        _setRightPropertyValueFunc = rightPropertyInfo.CreatePropertySetAction<TRightValue>(RightObject);
+        _setRightPropertyValueAction = rightPropertyInfo.CreatePropertySetAction<TRightValue>(RightObject);
     }
     
     public ViewModelBindingWay BindingWay { get; }
@@ -66,16 +66,16 @@ internal class PropertyBinding<TLeftModel,TRightModel,TLeftValue,TRightValue> : 
                 // When the types are equal, the value passes through object and the converters are
                 // never used, so they may be null.
                 if (typeof(TLeftValue) == typeof(TRightValue))
-                    _setRightPropertyValueFunc((TRightValue)(object)leftPropertyValue);
+                    _setRightPropertyValueAction((TRightValue)(object)leftPropertyValue);
                 else
-                    _setRightPropertyValueFunc(_leftToRightConverter(leftPropertyValue));
+                    _setRightPropertyValueAction(_leftToRightConverter(leftPropertyValue));
                 break;
             case ViewModelBindingSetDirection.RightToLeft:
                 var rightPropertyValue = _getRightPropertyValueFunc();
                 if (typeof(TLeftValue) == typeof(TRightValue))
-                    _setLeftPropertyValueFunc((TLeftValue)(object)rightPropertyValue);
+                    _setLeftPropertyValueAction((TLeftValue)(object)rightPropertyValue);
                 else
-                    _setLeftPropertyValueFunc(_rightToLeftConverter(rightPropertyValue));
+                    _setLeftPropertyValueAction(_rightToLeftConverter(rightPropertyValue));
                 break;
         }
     }
