@@ -28,26 +28,26 @@ public class ForeachModels<TModel> : ComponentBase where TModel : class
 	/// </summary>
 	private Func<TModel, int> KeySelector => (ParentViewModel as WithBindingViewModelBase<TModel>)?.KeySelector;
 
-	protected override void BuildRenderTree(RenderTreeBuilder __builder)
+	protected override void BuildRenderTree(RenderTreeBuilder builder)
 	{
 		if (ViewModelList != null)
 		{
 			// IsFixed is set because the selector is not meant to change once rendered, so
 			// children skip tracking it.
-			__builder.OpenComponent<CascadingValue<Func<TModel, int>>>(0);
-			__builder.AddAttribute(1, "IsFixed", true);
-			__builder.AddAttribute(2, "Value", KeySelector);
-			__builder.AddAttribute(3, "ChildContent", (RenderFragment)((__builder2) => {
+			builder.OpenComponent<CascadingValue<Func<TModel, int>>>(0);
+			builder.AddAttribute(1, "IsFixed", true);
+			builder.AddAttribute(2, "Value", KeySelector);
+			builder.AddAttribute(3, "ChildContent", (RenderFragment)((childBuilder) => {
 				// Filter defaults to accepting every item, so an unset filter renders the whole
 				// list.
 				foreach (TModel model in ViewModelList.Where(Filter))
 				{
 					// The template receives the item's key, not the item; two items with the same
 					// key reach the template with the same number.
-					__builder2.AddContent(4, Template(KeySelector(model)));
+					childBuilder.AddContent(4, Template(KeySelector(model)));
 				}
 			}));
-			__builder.CloseComponent();
+			builder.CloseComponent();
 		}
 	}
 }

@@ -27,29 +27,26 @@ public static class ViewHelper
 		if (viewType.GetGenericArguments().Length != 2)
 			return false;
 
-		var vieModelType = viewType.GetGenericArguments()[0];
+		var viewModelType = viewType.GetGenericArguments()[0];
 		var modelType = viewType.GetGenericArguments()[1];
 
 		var modelInterfaceType = typeof(IViewModel<>).MakeGenericType(modelType);
 
 		// The first argument must implement IViewModel of the second, otherwise MakeGenericType on
 		// ViewBase would fail its constraints.
-		if (!modelInterfaceType.IsAssignableFrom(vieModelType))
+		if (!modelInterfaceType.IsAssignableFrom(viewModelType))
 			return false;
 
-		var defaultViewType = typeof(ViewBase<,>).MakeGenericType(vieModelType, modelType);
-		var compareViewType = typeof(ViewBase<,>).MakeGenericType(vieModelType, modelType);
+		var defaultViewType = typeof(ViewBase<,>).MakeGenericType(viewModelType, modelType);
 
-		return defaultViewType.IsAssignableFrom(viewType) || compareViewType.IsAssignableFrom(viewType);
+		return defaultViewType.IsAssignableFrom(viewType);
 	}
 
 	public static RenderFragment RenderView(Type viewType, ViewParameters parameters)
 	{
 		return builder =>
 		{
-			int parameterIndex;
-
-			parameterIndex = 0;
+			int parameterIndex = 0;
 			// Sequence 0 opens the component; each attribute takes an odd sequence number, so
 			// three parameters use 1, 3, 5.
 			builder.OpenComponent(parameterIndex, viewType);
