@@ -16,7 +16,7 @@ namespace ZalnoMex.Blazor.MVVM;
 public class CancellableNavLink : ComponentBase, ICancellableNavLink, IDisposable
 {
     private string? _href;
-    private string? AbsoluteUri;
+    private string? _absoluteUri;
 
     [Inject]
     private INavigationService NavigationService { get; set; } = null!;
@@ -46,7 +46,7 @@ public class CancellableNavLink : ComponentBase, ICancellableNavLink, IDisposabl
     /// Obtient ou définit un dictionnaire d’attributs supplémentaires qui seront ajoutés à l’élément HTML final.
     /// </summary>
     [Parameter(CaptureUnmatchedValues = true)]
-    public IReadOnlyDictionary<string, object?> AdditionalAttibutes { get; set; } = null!;
+    public IReadOnlyDictionary<string, object?> AdditionalAttributes { get; set; } = null!;
 
     /// <summary>
     /// Force le refresh du <see cref="CancellableNavLink"/>.
@@ -65,11 +65,11 @@ public class CancellableNavLink : ComponentBase, ICancellableNavLink, IDisposabl
     protected override void OnParametersSet()
     {
         // Récupération du lien
-        if (AdditionalAttibutes != null && AdditionalAttibutes.TryGetValue("href", out var h) && h is string s) _href = s;
+        if (AdditionalAttributes != null && AdditionalAttributes.TryGetValue("href", out var h) && h is string s) _href = s;
 
         // The absolute form is used because the page comparison below compares against
         // NavigationService.Uri.
-        AbsoluteUri = _href == null ? null : NavigationService.ToAbsoluteUri(_href).AbsoluteUri;
+        _absoluteUri = _href == null ? null : NavigationService.ToAbsoluteUri(_href).AbsoluteUri;
     }
 
     /// <inheritdoc />
@@ -98,7 +98,7 @@ public class CancellableNavLink : ComponentBase, ICancellableNavLink, IDisposabl
             string? activeClass = InternalActiveClass;
 
             // Récupération des classes supplémentaires
-            if (AdditionalAttibutes == null || !AdditionalAttibutes.TryGetValue("class", out object? c)) return activeClass;
+            if (AdditionalAttributes == null || !AdditionalAttributes.TryGetValue("class", out object? c)) return activeClass;
 
             // Vérification du type de valeur
             if (c is not string s) return activeClass;
@@ -110,15 +110,15 @@ public class CancellableNavLink : ComponentBase, ICancellableNavLink, IDisposabl
 
     private string? HRef => _href;
 
-    private bool IsCurrentPage => NavigationService.Uri == AbsoluteUri;
+    private bool IsCurrentPage => NavigationService.Uri == _absoluteUri;
 
     /// <summary>
     /// A prefix match makes a parent path active for all its subpaths; a link with no href is never
     /// active.
     /// </summary>
-    private bool IsActivePage => Match == NavLinkMatch.All ? IsCurrentPage : AbsoluteUri != null && NavigationService.Uri.StartsWith(AbsoluteUri);
+    private bool IsActivePage => Match == NavLinkMatch.All ? IsCurrentPage : _absoluteUri != null && NavigationService.Uri.StartsWith(_absoluteUri);
 
-    private IReadOnlyDictionary<string, object?> InternalAdditionalAttributes => AdditionalAttibutes
+    private IReadOnlyDictionary<string, object?> InternalAdditionalAttributes => AdditionalAttributes
         // On élimine "class"
         ?.Where(AttributesPredicate)
         .ToDictionary(k => k.Key, v => v.Value);
@@ -130,12 +130,12 @@ public class CancellableNavLink : ComponentBase, ICancellableNavLink, IDisposabl
         if (string.IsNullOrEmpty(HRef) || IsCurrentPage) return;
 
         // Needs an in-process runtime and a page script named openInNewTab.
-        if (IsMiddleClick(args)) ((IJSInProcessRuntime)JSRuntime).InvokeVoid("openInNewTab", AbsoluteUri);
+        if (IsMiddleClick(args)) ((IJSInProcessRuntime)JSRuntime).InvokeVoid("openInNewTab", _absoluteUri);
         else await NavigationService.NavigateTo(HRef!);
     }
 
     /// <summary>
-    /// Indique sur <paramref name="args"/> contient des information pour un clic sur la molette de la souris.
+    /// Indique si <paramref name="args"/> contient des information pour un clic sur la molette de la souris.
     /// </summary>
     /// <param name="args">Les <see cref="MouseEventArgs"/></param>
     /// <returns>True si <paramref name="args"/> contient des information pour un clic sur la molette de la souris, false sinon.</returns>
