@@ -6,7 +6,7 @@ namespace ZalnoMex.Blazor.MVVM;
 public static class AppBuildingExtensions
 {
     /// <summary>
-    /// Enregistre les services ZalnoMex.Blaxor.MVVM.
+    /// Enregistre les services ZalnoMex.Blazor.MVVM.
     /// </summary>
     /// <param name="services">La collection de services.</param>
     /// <param name="options">Les options du service <see cref="IMediaQueriesService"/>.</param>

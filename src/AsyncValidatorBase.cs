@@ -39,7 +39,7 @@ public abstract class AsyncValidatorBase : ComponentBase, IDisposable
     /// </summary>
     /// <param name="fieldIdentifier">Le <see cref="FieldIdentifier"/> du champs modifié.</param>
     /// <param name="cancellationToken">Le cancellation token.</param>
-    /// <returns>True s'il y a des changements, fal sinon.</returns>
+    /// <returns>True s'il y a des changements, false sinon.</returns>
     protected abstract Task<bool> OnFieldChanged(FieldIdentifier fieldIdentifier, CancellationToken cancellationToken);
 
     /// <summary>

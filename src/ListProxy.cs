@@ -222,12 +222,12 @@ public class ListProxy<T> : IList<T>, IReadOnlyList<T>, INotifyCollectionChanged
         // With 5 items, index 3 and count 3 fail: 3 + 3 = 6 > 5.
         if (index + count > Count) throw new ArgumentException($"La plage fourni est incorrect (de l'index {index} à {index + count - 1} pour un index de fin à {Count - 1}).");
 
-        T[] movedItems = new T[count];
+        T[] removedItems = new T[count];
         // The removed items are copied before removal so the event can carry them.
-        CopyTo(index, movedItems, 0, count);
+        CopyTo(index, removedItems, 0, count);
 
         _list.RemoveRange(index, count);
-        CollectionChanged?.Invoke(this, new(NotifyCollectionChangedAction.Remove, movedItems, index));
+        CollectionChanged?.Invoke(this, new(NotifyCollectionChangedAction.Remove, removedItems, index));
     }
 
     /// <inheritdoc For="List{T}" path="//member[@name='GetEnumerator']/*"/>

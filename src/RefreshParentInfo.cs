@@ -29,9 +29,7 @@ internal class RefreshParentInfo : IEnumerable<KeyValuePair<string, (int Depth, 
         var constantViewModelExpression = Expression.Constant(viewModel);
         var memberExpression = Expression.Property(constantViewModelExpression, propertyInfo);
         var funcType = typeof(Func<>).MakeGenericType(propertyInfo.PropertyType);
-        var parentLambda = Expression.Lambda(funcType, memberExpression);
-        
-        return parentLambda;
+        return Expression.Lambda(funcType, memberExpression);
     }
     
     public IEnumerator<KeyValuePair<string, (int Depth, PropertyInfo PropertyInfo)>> GetEnumerator()

@@ -33,9 +33,9 @@ public class ViewModelEditForm : EditForm
             .Append(new(nameof(Model), ViewModel));
 
         // Rebuilt into a dictionary because ParameterView can only be created from one.
-        var newDictionnary = newParameters.ToDictionary(k => k.Key, v => v.Value);
+        var newDictionary = newParameters.ToDictionary(k => k.Key, v => v.Value);
         // Model is set to the view model, so the form edits the view model itself.
-        var newParameterView = ParameterView.FromDictionary(newDictionnary);
+        var newParameterView = ParameterView.FromDictionary(newDictionary);
 
         return base.SetParametersAsync(newParameterView);
     }

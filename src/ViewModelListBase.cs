@@ -505,7 +505,7 @@ namespace ZalnoMex.Blazor.MVVM
             {
                 // Only the models recorded as clones during the current save are sent; the list's
                 // own items are not passed.
-                result = await OnSaveManyAsync(SavingState.ModelClones.Select(s => s.Item1.Model));
+                result = await OnSaveManyAsync(SavingState.ModelClones.Select(s => s.ViewModel.Model));
 
                 if (result is IErrorReturn error)
                 {

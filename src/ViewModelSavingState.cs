@@ -45,7 +45,7 @@ namespace ZalnoMex.Blazor.MVVM
 
         internal event EventHandler<bool> SaveModeChanged;
 
-        internal List<(IViewModel<object>, object)> ModelClones { get; } = new List<(IViewModel<object>, object)>();
+        internal List<(IViewModel<object> ViewModel, object ModelClone)> ModelClones { get; } = new List<(IViewModel<object> ViewModel, object ModelClone)>();
 
         /// <summary>
         /// Enregistrement en cours
