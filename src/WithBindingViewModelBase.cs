@@ -517,7 +517,7 @@ public abstract class WithBindingViewModelBase<TModel> : IViewModel<TModel>, IDi
         var arguments = CreateConstructorArgs();
         try
         {
-            return await Task.FromResult((TModel)Activator.CreateInstance(typeof(TModel), arguments));
+            return await Task.FromResult(Activator.CreateInstance(typeof(TModel), arguments));
         }
         catch
         {
