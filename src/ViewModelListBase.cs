@@ -194,11 +194,8 @@ namespace ZalnoMex.Blazor.MVVM
             // Positions are shifted before the new key is added, so the new entry is not moved
             // along with the others. Example: inserting at 1 moves keys at 1 and 2 to 2 and 3,
             // then the new key takes 1.
-            RefreshItemKeys(add: true, itemIndex: index);
+            ShiftPositions(add: true, itemIndex: index);
             _itemKeys.Add(KeySelector(item), index);
-            // The current record moves along with the items after the insertion point.
-            if (_currentModelIndex >= index)
-                _currentModelIndex++;
         }
 
         /// <summary>
@@ -216,9 +213,7 @@ namespace ZalnoMex.Blazor.MVVM
                 _itemKeys.Remove(KeySelector(item));
                 // Keys after the removed position move down one. Example: removing at 2 turns
                 // positions 3 and 4 into 2 and 3.
-                RefreshItemKeys(add: false, itemIndex: index);
-                if (index < _currentModelIndex)
-                    _currentModelIndex--;
+                ShiftPositions(add: false, itemIndex: index);
                 RefreshModelIndex();
                 return true;
             }
@@ -235,10 +230,7 @@ namespace ZalnoMex.Blazor.MVVM
             // different item or out of range.
             _itemKeys.Remove(KeySelector(_items[index]));
             _items.RemoveAt(index);
-            RefreshItemKeys(add: false, itemIndex: index);
-            // The current record keeps its place when an item before it leaves.
-            if (index < _currentModelIndex)
-                _currentModelIndex--;
+            ShiftPositions(add: false, itemIndex: index);
             RefreshModelIndex();
         }
 
@@ -587,7 +579,10 @@ namespace ZalnoMex.Blazor.MVVM
             ModelChanged?.Invoke(this, Model);
         }
 
-        private void RefreshItemKeys(bool add, int itemIndex)
+        /// <summary>
+        /// Moves the positions held in the key map, and the current record, along with the items.
+        /// </summary>
+        private void ShiftPositions(bool add, int itemIndex)
         {
             // Iterates over a copy because entries are written while the dictionary is being
             // walked.
@@ -600,6 +595,12 @@ namespace ZalnoMex.Blazor.MVVM
                 else if (!add && k.Value > itemIndex)
                     _itemKeys[k.Key] = k.Value - 1;
             }
+
+            // The current record follows the same rule, so it keeps pointing at the same item.
+            if (add && _currentModelIndex >= itemIndex)
+                _currentModelIndex++;
+            else if (!add && _currentModelIndex > itemIndex)
+                _currentModelIndex--;
         }
     }
 }
