@@ -45,7 +45,7 @@ namespace ZalnoMex.Blazor.MVVM
 
         internal event EventHandler<bool> SaveModeChanged;
 
-        internal List<(IViewModel<object> ViewModel, object ModelClone)> ModelClones { get; } = new List<(IViewModel<object> ViewModel, object ModelClone)>();
+        internal List<(IViewModel<object> ViewModel, object ModelClone)> ModelClones { get; } = new();
 
         /// <summary>
         /// Enregistrement en cours
